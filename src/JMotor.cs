@@ -103,7 +103,7 @@ namespace JdMotor
         }
         private void SetrRAct()
         {
-            byte[] JawXip01 = { 0x09, 0x10, 0x03, 0xE8, 0x00, 0x01, 0x00, 0x00, 0x01 };//Reset
+            byte[] JawXip01 = { 0x09, 0x10, 0x03, 0xE8, 0x00, 0x01, 0x02, 0x00, 0x01 };//Reset
             byte[] crc = BitConverter.GetBytes(CRC16(JawXip01));
             List<byte> listcrc = JawXip01.ToList();
             listcrc.Add(crc[0]);
