@@ -49,13 +49,13 @@ namespace Gripper
                 did = "CRC does not match, no answer";
                 return null;
             }
-            int count = n < 7 ? 0 : request[4] << 8 | request[5];
-            if (n < 7 || request[6] != 2 * count || n != 7 + request[6])
+            if (n < 7 || request[6] != 2 * (request[4] << 8 | request[5]) || n != 7 + request[6])
             {
                 did = "lengths do not agree";
                 return WithCrc(new byte[] { request[0], 0x90, 0x03 });
             }
             int start = request[2] << 8 | request[3];
+            int count = request[6] / 2;
             List<string> written = new List<string>();
             for (int i = 0; i < count; i++)
             {
